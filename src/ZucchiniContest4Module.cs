@@ -63,9 +63,8 @@ public class Timer : Entity {
             Parallax p = b as Parallax;
             return p != null && p.Tags != null && p.Tags.Contains("spooky");
         }).ToList();
-        foreach(var p in bd) {
-            var pp = p as Parallax;
-            pp.Alpha = 0f;
+        foreach(Parallax p in bd) {
+            p.Alpha = 0f;
         }
     }
     public override void SceneBegin(Scene scene) {
@@ -81,9 +80,8 @@ public class Timer : Entity {
             Parallax p = b as Parallax;
             return p != null && p.Tags != null && p.Tags.Contains("spooky");
         }).ToList();
-        foreach(var p in bd) {
-            var pp = p as Parallax;
-            pp.Alpha = 0f;
+        foreach(Parallax p in bd) {
+            p.Alpha = 0f;
         }
     }
     public override void Update()
@@ -105,10 +103,9 @@ public class Timer : Entity {
             // Maps progress from startProgression up to 12; with startProgression 4 and progress
             // 0.5 the parameter is 8.
             Audio.SetParameter(Audio.CurrentMusicEventInstance, "progress", startProgression + (12f - startProgression) * progress);
-            if(bd != null) foreach(var p in bd) {
-                var pp = p as Parallax;
+            if(bd != null) foreach(Parallax p in bd) {
                 // Spooky foreground layers reach at most half opacity.
-                pp.Alpha = 0.5f * progress;
+                p.Alpha = 0.5f * progress;
             }
         }
         // After time runs out, a seeker spawns every 3.3 seconds for as long as the room stays
